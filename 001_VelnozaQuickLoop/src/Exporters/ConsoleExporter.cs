@@ -10,7 +10,7 @@ namespace Velnoza.QuickLoop.Exporters
 
 		public override void Initialize(System.DateTime samplingStarted)
 		{
-			// Nothing special done.
+			base.Initialize(samplingStarted);
 		}
 
 		public override void Execute(TrendObject[] trendObjects, DAVtq[] vtqs)

@@ -51,12 +51,6 @@ namespace Velnoza.QuickLoop.Exporters
 				Logger.ReportCrash(ex, "XML export failed: Root name is invalid.", root);
 				xmlExportFile = null;
 			}
-
-			if (projectFile.UseXmlSubRoot && xmlExportFile != null && xmlExportFile.Root != null)
-			{
-				InsertXmlSubRoot();
-
-			}
 		}
 
 		private void OpenXmlFile(String path)

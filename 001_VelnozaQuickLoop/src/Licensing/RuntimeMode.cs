@@ -1,0 +1,8 @@
+namespace Velnoza.QuickLoop.Licensing
+{
+    public enum RuntimeMode
+    {
+        Limited,
+        Unlimited,
+    }
+}
