@@ -564,7 +564,7 @@ namespace Velnoza.QuickLoop.UI
                 projectLoadedNotifier = currentLanguageDictionary[7001];
                 openHelpStatus = currentLanguageDictionary[7044];
                 openAboutStatus = currentLanguageDictionary[7045];
-                manageLicenseStatus = currentLanguageDictionary[7050];
+                manageLicenseStatus = currentLanguageDictionary[7052];
 
                 statusBarLicenseStatusHeader.Text = currentLanguageDictionary[7900];
                 statusBarOpcServers.Text = currentLanguageDictionary[7901];
@@ -841,11 +841,11 @@ namespace Velnoza.QuickLoop.UI
                 licenseViewModel.ValidateLicense(lastUpdatedSolutionSummary);
 
                 var licenseValidated = new LicenseValidated(
-                     isLicenseValid: licenseViewModel.IsLicenseValid,
-                     isDemoModeActive: licenseViewModel.IsDemoModeActive,
-                     solutionSummary: lastUpdatedSolutionSummary,
+                     isValid: licenseViewModel.IsLicenseValid,
+                     isDemo: licenseViewModel.IsDemoModeActive,
+                     summary: lastUpdatedSolutionSummary,
                      solutionValidation: licenseViewModel.SolutionValidation,
-                     manageLicenseAction: new Action(licenseViewModel.ManageLicense));
+                     manageLicense: new Action(licenseViewModel.ManageLicense));
 
                 UpdateLicenseView(licenseValidated);
                 // Each registered observer receives the validation result.

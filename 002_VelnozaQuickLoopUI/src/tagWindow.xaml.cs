@@ -371,22 +371,22 @@ namespace Velnoza.QuickLoop.UI {
         /// </summary>
         private void AddFilter_Click(object sender, RoutedEventArgs e)
         {
-            AddFilterTagToProject(FilterFunction.FilterTypes.Tag);
+            AddFilterTagToProject(Velnoza.Base.FilterFunction.FilterTypes.Tag);
         }
 
         private void ChannelFilter_Click(object sender, RoutedEventArgs e)
         {
-            AddFilterTagToProject(FilterFunction.FilterTypes.Channel);
+            AddFilterTagToProject(Velnoza.Base.FilterFunction.FilterTypes.Channel);
         }
 
         private void DeviceFilter_Click(object sender, RoutedEventArgs e)
         {
-            AddFilterTagToProject(FilterFunction.FilterTypes.Device);
+            AddFilterTagToProject(Velnoza.Base.FilterFunction.FilterTypes.Device);
         }
 
         private void TagFilter_Click(object sender, RoutedEventArgs e)
         {
-            AddFilterTagToProject(FilterFunction.FilterTypes.Tag);
+            AddFilterTagToProject(Velnoza.Base.FilterFunction.FilterTypes.Tag);
         }
         
         /// <summary>
@@ -404,7 +404,7 @@ namespace Velnoza.QuickLoop.UI {
         /// <summary>
         /// Uses only SelectedItem, the first selected row, even when several are selected.
         /// </summary>
-        private void AddFilterTagToProject(FilterFunction.FilterTypes type)
+        private void AddFilterTagToProject(Velnoza.Base.FilterFunction.FilterTypes type)
         {
             if (tagbrowser.SelectedItem == null)
                 return;

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Velnoza.QuickLoop.UI
+{
+    public partial class App : Application
+    {
+    }
+}
