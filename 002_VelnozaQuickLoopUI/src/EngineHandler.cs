@@ -58,12 +58,12 @@ namespace Velnoza.QuickLoop.UI
         /// </summary>
         public static void ExecuteEngine(string projectTitle)
         {
-            Process.Start(new ProcessStartInfo(EnginePath, $"run \"-instance:{projectTitle}\"") { UseShellExecute = true });
+            Process.Start(new ProcessStartInfo(EnginePath, $"run -instance:\"{projectTitle}\"") { UseShellExecute = true });
         }
 
         private static void RunEngine(string command, string instanceName)
         {
-            var startInfo = new ProcessStartInfo(EnginePath, $"{command} \"-instance:{instanceName}\"")
+            var startInfo = new ProcessStartInfo(EnginePath, $"{command} -instance:\"{instanceName}\"")
             {
                 UseShellExecute = false,
                 CreateNoWindow = true,

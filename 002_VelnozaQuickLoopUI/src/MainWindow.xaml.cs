@@ -937,6 +937,9 @@ namespace Velnoza.QuickLoop.UI
                     instanceBrowser.Items.Insert(0, tb);
                     instanceBrowser.SelectedItem = tb;
                     statusBarLabel.Text = projectLoadedNotifier + inst_window.projectFilePath.Replace("*", "");
+
+                    // Registered so the copy receives license validation results.
+                    AddObserver(inst_window);
                 }
 
                 else if (obj is SampleAllOccurrencesWin)
@@ -986,6 +989,10 @@ namespace Velnoza.QuickLoop.UI
             inst_name.Title = pathToProject;
 
             inst_name.MakeTitleReadable();
+
+            // The title in the listview needs a solutionpath to make source files relative
+            inst_name.SolutionPath = solutionPath;
+            inst_name.Update(new SourceFileChanged(OPCbrowse.SourceFile));
 
             xmlHandler = new XMLHandler(inst_name.projectFilePath);
             // The basic project XML is written to disk at once, replacing any existing file the

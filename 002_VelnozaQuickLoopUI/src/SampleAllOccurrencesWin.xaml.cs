@@ -282,7 +282,7 @@ namespace Velnoza.QuickLoop.UI
                     pathTag = tagElement.ForVelnozaOpcServer(pathTag);
                     try {
 						// The server ID is fixed here, whatever the window was created with.
-						SendOccurenceTag("VelnoZa.MBUS.2", pathTag);
+						SendOccurenceTag("VelnoZa.MBus.2", pathTag);
 					}
 					catch {
 						// This runs on the UI thread, so the rethrown exception does not reach
