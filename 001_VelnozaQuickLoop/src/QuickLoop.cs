@@ -280,6 +280,7 @@ namespace Velnoza.QuickLoop
             }
 
             licenseValidationTimer.Dispose();
+            remoteExporterEngine.Stop();
             QlEasyDAClient.DisposeClients();
         }
 

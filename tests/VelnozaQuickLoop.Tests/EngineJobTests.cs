@@ -25,7 +25,7 @@ namespace VelnozaQuickLoop.Tests
         [Fact]
         public void RunningAnInstanceSamplesAtStartupAndExportsToConsoleTextAndXml()
         {
-            var project = new TestProject();
+            var project = new TestProject(new Dictionary<string, string> { ["ExportConsoleError"] = "True", ["ExportConsoleErrorFormat"] = "{4} failed" });
             var service = new QuickLoopService("Meters");
             string textFile = Path.Combine(project.OutFolder, "Meters.txt");
             string console = CaptureConsole(() =>
@@ -42,6 +42,7 @@ namespace VelnozaQuickLoop.Tests
             Assert.Equal(new[] { "Ch1.Dev1.Energy;1234.5;Heat energy, kWh", "Ch1.G1_Dev2.Temp;ERROR" }, File.ReadAllLines(textFile).Take(2));
             Assert.Contains("QuickLoop running in demo mode", console);
             Assert.Contains("Ch1.Dev1.Energy=1234.5", console);
+            Assert.Contains("Ch1.G1_Dev2.Temp failed", console);
             var xml = XDocument.Load(Directory.GetFiles(project.OutFolder, "Meters_*.xml").Single());
             Assert.Equal("1234.5", xml.Root.Element("Sampling").Element("Value").Value);
             Assert.Contains("Loaded 2 tags", File.ReadAllText(Path.Combine(project.Folder, "LogFiles", "Meters.log")));
@@ -100,17 +101,19 @@ namespace VelnozaQuickLoop.Tests
         }
 
         [Fact]
-        public void AnUnreachableSqlServerIsLoggedAsAFailedExportWhileTheOtherExportersWrite()
+        public void AnUnreachableSqlServerOrAnInvalidXmlRootIsLoggedAsAFailedExportWhileTheOtherExportersWrite()
         {
             var project = new TestProject(new Dictionary<string, string>
             {
                 ["ExportSQL"] = "True", ["ExportSQLConnectionString"] = $"Server=localhost,{FreePort()};Database=q;User Id=a;Password=b;Connect Timeout=2",
-                ["ExportSQLFormat"] = "INSERT INTO v VALUES ('{4}', {5})",
+                ["ExportSQLFormat"] = "INSERT INTO v VALUES ('{4}', {5})", ["ExportXMLRoot"] = "",
             });
             Export(project.Load(), DateTime.Now);
 
             Assert.Equal("Ch1.Dev1.Energy;1234.5;", File.ReadAllLines(Path.Combine(project.OutFolder, "Meters.txt"))[0]);
-            Assert.Contains("Failed to export data due to problems with opening target media.", File.ReadAllText(Path.Combine(project.Folder, "System", "CrashFile.txt")));
+            string crashFile = File.ReadAllText(Path.Combine(project.Folder, "System", "CrashFile.txt"));
+            Assert.Contains("Failed to export data due to problems with opening target media.", crashFile);
+            Assert.Contains("Failed to export data due to bad format in export configuration.", crashFile);
         }
 
         [Fact]

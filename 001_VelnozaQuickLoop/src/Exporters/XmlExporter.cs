@@ -31,7 +31,8 @@ namespace Velnoza.QuickLoop.Exporters
 				NewXmlFile();
 			}
 
-			if (projectFile.UseXmlSubRoot && xmlExportFile != null && xmlExportFile.Root != null)
+			// A new file already got its sub-root in NewXmlFile.
+			if (projectFile.UseXmlSubRoot && File.Exists(filename) && xmlExportFile != null && xmlExportFile.Root != null)
 			{
 				InsertXmlSubRoot();
 			}
@@ -48,8 +49,14 @@ namespace Velnoza.QuickLoop.Exporters
 			}
 			catch (Exception ex)
 			{
-				Logger.ReportCrash(ex, "XML export failed: Root name is invalid.", root);
 				xmlExportFile = null;
+				throw new ExportConfigurationException("XML export failed: Root name is invalid.", ex);
+			}
+
+			if (projectFile.UseXmlSubRoot && xmlExportFile != null && xmlExportFile.Root != null)
+			{
+				InsertXmlSubRoot();
+
 			}
 		}
 
