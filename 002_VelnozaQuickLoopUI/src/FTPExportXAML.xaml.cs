@@ -187,7 +187,7 @@ namespace Velnoza.QuickLoop.UI
         {
             txtURL.Text = server.Element("URL").Value;
             txtName.Text = server.Element("Login").Attribute("Name").Value;
-            txtPassword.Text = server.Element("Login").Attribute("Password").Value;
+            txtPassword.Text = PasswordProtection.Unprotect(server.Element("Login").Attribute("Password").Value);
         }
 
         private void LoadFileParameters(XElement files)
@@ -250,7 +250,7 @@ namespace Velnoza.QuickLoop.UI
             XElement xelURL = new XElement("URL",txtURL.Text);
             XElement xelLogin = new XElement("Login");
             xelLogin.Add(new XAttribute("Name",txtName.Text));
-            xelLogin.Add(new XAttribute("Password", txtPassword.Text));
+            xelLogin.Add(new XAttribute("Password", PasswordProtection.Protect(txtPassword.Text)));
 
             XElement server = new XElement("Server");
             server.Add(xelURL);

@@ -12,6 +12,7 @@ using OpcLabs.EasyOpc.DataAccess;
 using Topshelf.Hosts;
 using Velnoza.QuickLoop;
 using Velnoza.QuickLoop.Exporters;
+using Velnoza.QuickLoop.Helpers;
 using Velnoza.QuickLoop.Opc;
 using Xunit;
 
@@ -151,7 +152,7 @@ namespace VelnozaQuickLoop.Tests
 
         internal static XElement FtpExporter(string url, string root, params string[] times)
         {
-            return XElement.Parse($@"<Exporter Type='FTP' Enabled='true'><Server><URL>{url}</URL><Login Name='user' Password='secret'/></Server>
+            return XElement.Parse($@"<Exporter Type='FTP' Enabled='true'><Server><URL>{url}</URL><Login Name='user' Password='{PasswordProtection.Protect("secret")}'/></Server>
                 <Files><Source>{Path.Combine(root, "source")}</Source><Storage>{Path.Combine(root, "storage")}</Storage><KeepTimeDays/></Files>
                 <Timestamps>{string.Concat(times.Select(t => "<Time>" + t + "</Time>"))}</Timestamps></Exporter>");
         }

@@ -127,7 +127,7 @@ namespace Velnoza.QuickLoop.Exporters
                 XElement server = exporter.Element("Server");
                 XElement files = exporter.Element("Files");
                 url = (string)server.Element("URL");
-                credentials = new NetworkCredential((string)server.Element("Login").Attribute("Name"), (string)server.Element("Login").Attribute("Password"));
+                credentials = new NetworkCredential((string)server.Element("Login").Attribute("Name"), PasswordProtection.Unprotect((string)server.Element("Login").Attribute("Password")));
                 source = (string)files.Element("Source");
                 storage = (string)files.Element("Storage");
                 keepTimeDays = int.TryParse((string)files.Element("KeepTimeDays"), out int days) ? days : 7;
