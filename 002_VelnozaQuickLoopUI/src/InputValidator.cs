@@ -131,8 +131,8 @@ namespace Velnoza.QuickLoop.UI
             {
                 _arrayLimit = value;
                 // Accepts 1 to 10 inclusive, e.g. "10" passes and "11" throws. Non-numeric text
-                // throws FormatException from int.Parse before the flag is touched.
-                if(int.Parse(_arrayLimit) < 1 || int.Parse(_arrayLimit) > 10)
+                // is rejected the same way.
+                if(!int.TryParse(_arrayLimit, out int limit) || limit < 1 || limit > 10)
                 {
                     arrayIsValid = false;
                     throw new ArgumentException(arrayError);
@@ -167,8 +167,8 @@ namespace Velnoza.QuickLoop.UI
             {
                 _arrayBoundCharIndex = value;
                 // This catch also catches the range exception thrown above. Non-numeric and
-                // out-of-range input both end as the same ApplicationException, but only the range
-                // failure clears the flag. Accepted range is 0 to 3.
+                // out-of-range input both end as the same ApplicationException and both clear the
+                // flag. Accepted range is 0 to 3.
                 try
                 {
                     if (int.Parse(_arrayBoundCharIndex) < 0 || int.Parse(_arrayBoundCharIndex) > 3)
@@ -181,6 +181,7 @@ namespace Velnoza.QuickLoop.UI
                 }
                 catch
                 {
+                    arrayBoundIndexValid = false;
                     throw new ApplicationException(arrayBoundIndexError);
                 }
                 OnPropertyChanged(new PropertyChangedEventArgs("arrayBoundCharIndex"));
@@ -208,7 +209,7 @@ namespace Velnoza.QuickLoop.UI
                 }
                 else
                 {
-                    
+                    errorMessage = standardError;
                     throw new ApplicationException(errorMessage);
                 }
                 

@@ -862,6 +862,8 @@ namespace Velnoza.QuickLoop.UI
             }
 
             tagsToSave = tags;
+            // The list view is bound to a table instance, so it is bound to the new one.
+            BindingOperations.SetBinding(this.tags, ItemsControl.ItemsSourceProperty, new Binding() { Source = tagsToSave, Mode = BindingMode.OneWay });
             UpdateTagCounter(tagsToSave.Rows.Count);
         }
 
@@ -2002,7 +2004,7 @@ namespace Velnoza.QuickLoop.UI
             }
             else if (column.Content == this.gridServer.Header)
             {
-                SortDataTable(tagsToSave, "MachineName");
+                SortDataTable(tagsToSave, "Server");
             }
         }
 
@@ -2424,12 +2426,13 @@ namespace Velnoza.QuickLoop.UI
 
         private void MarkFilterTagsAsInvalid()
         {
-            // Containers exist only after generation has finished.
+            // Containers exist only after generation has finished, and only for rows in view in a
+            // virtualized list, so rows without one are skipped.
             if (this.tags.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
             {
                 foreach (ListViewItem item in tags.Items.Cast<DataRowView>()
                     .Where(drw => IsFilter(drw))
-                    .Select(row => tags.ItemContainerGenerator.ContainerFromItem(row)).Cast<ListViewItem>())
+                    .Select(row => tags.ItemContainerGenerator.ContainerFromItem(row)).OfType<ListViewItem>())
                 {
                    item.Background = Brushes.Red;
                 }

@@ -62,30 +62,36 @@ namespace Velnoza.QuickLoop.UI
                 // "031".
                 string[] parts = file.Split('.');
                 string LanguageExtension = parts[parts.Length - 1];
-                //make sure extension is a number
-                int.Parse(LanguageExtension);
+                //make sure extension is a number; any other file, such as a backup copy, is skipped
+                if (!int.TryParse(LanguageExtension, out _))
+                {
+                    continue;
+                }
                 //make sure we have exactly three chars
                 if (LanguageExtension.Length == 3)
                 {
                     //now we want to read the first line and let us know about the language
-                    StreamReader sr = new StreamReader(file);
-                    while (!sr.EndOfStream)
+                    using (StreamReader sr = new StreamReader(file))
                     {
-                        string line = sr.ReadLine();
-                        // Only the first "0=" line names the language. "0=English" lists as
-                        // "English". A second file with the same name makes Add throw.
-                        if (line.StartsWith("0="))
+                        while (!sr.EndOfStream)
                         {
-                            //add to our local hash
-                            languagePathHash.Add(line.Split('=')[1], file);
-                            break;
+                            string line = sr.ReadLine();
+                            // Only the first "0=" line names the language. "0=English" lists as
+                            // "English". A second file with the same name makes Add throw.
+                            if (line.StartsWith("0="))
+                            {
+                                //add to our local hash
+                                languagePathHash.Add(line.Split('=')[1], file);
+                                break;
+                            }
                         }
                     }
-                    sr.Close();
                 }
                 else
                 {
-                    throw new FormatException("Region number which is not three characters long is not (yet) implemented");
+                    // A region number which is not three characters long is not (yet)
+                    // implemented, so that file is skipped.
+                    continue;
                 }
 
                 

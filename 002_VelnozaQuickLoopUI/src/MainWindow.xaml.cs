@@ -683,7 +683,7 @@ namespace Velnoza.QuickLoop.UI
                 // used by getCurrentActiveProject.
                 state.ActiveProject = udp_str.Remove(0, 10);
             }
-            else if (addInstanceAgain)
+            else if (addInstanceAgain && o is InstanceWindow)
             {
                 try
                 {
@@ -1135,13 +1135,14 @@ namespace Velnoza.QuickLoop.UI
             {
                 ReportCrash(ex,
                             "Save solution to .qls");
+                return;
             }
 
             // Replacing the "*" clears the dirty marker that ModifiedSolution looks for. The
             // marker becomes a space, not an empty string.
             OPCbrowse.Title = OPCbrowse.Title.Replace("*", " ");
             imgInformation.ToolTip = this.solutionPath == null ? "" : this.solutionPath;
-            statusBarLabel.Text = solutionSavedNotifier + " " + solutionPath;
+            statusBarLabel.Text = solutionSavedNotifier + " " + this.solutionPath;
             ((StateProperties)this.Resources["States"]).SavedSolution = true;
             // Runs after SavedSolution is set, since SaveRegXml returns early without that flag.
             SaveRegXml();
@@ -1212,8 +1213,6 @@ namespace Velnoza.QuickLoop.UI
                 instance.Update(new SourceFileChanged(OPCbrowse.SourceFile));
                 instance.UpdateTagCounter(instance.TagsToSave.Rows.Count);
 
-                AddObserver(instance);
-
                 foreach (var wnd in InstanceWindows)
                 {
                     try
@@ -1230,6 +1229,8 @@ namespace Velnoza.QuickLoop.UI
                         // Ignore
                     }
                 }
+
+                AddObserver(instance);
 
                 var tb = CreateTabItem(instance);
                 instanceBrowser.Items.Insert(0, tb);
@@ -1383,7 +1384,7 @@ namespace Velnoza.QuickLoop.UI
                 // Update title
                 string str = solutionPath.Remove(0, solutionPath.LastIndexOf("\\") + 1);
                 Title = windowTitle + " - " + str.Remove(str.Length - 4) + (isDemo ? " DEMO" : "");
-               
+                solutionName = str.Remove(str.Length - 4);
             }
         }
 
@@ -1396,6 +1397,7 @@ namespace Velnoza.QuickLoop.UI
             
             Title = windowTitle + (isDemo ? " DEMO" : "");
 
+            solutionName = "";
             solutionPath = "";
             imgInformation.ToolTip = "";
 
@@ -1412,8 +1414,13 @@ namespace Velnoza.QuickLoop.UI
 
             if (ModifiedSolution())
             {
-                // Only Yes saves. No and Cancel both go on to close without saving.
-                if (MessageBoxResult.Yes == Dialogs.ShowYesNoCancel(saveSolutionExit, MessageBoxImage.Question, saveSolutionExitHeader))
+                // Only Yes saves. No closes without saving, and Cancel keeps the solution open.
+                MessageBoxResult result = Dialogs.ShowYesNoCancel(saveSolutionExit, MessageBoxImage.Question, saveSolutionExitHeader);
+                if (MessageBoxResult.Cancel == result)
+                {
+                    return;
+                }
+                if (MessageBoxResult.Yes == result)
                 {
                     saveAllClick(sender, e);
                 }

@@ -289,6 +289,10 @@ namespace Velnoza.QuickLoop.UI
                 selectedBranch = (e.Source as TreeView).SelectedItem as Branch;
             }
 
+            // Reloading the source file removes a selected child node, which leaves no selection.
+            if (selectedBranch == null)
+                return;
+
             // Selecting a root re-reads it every time: the CSV is reloaded, or the server list is
             // browsed again.
             if (selectedBranch.Tag == "IsRootSourceFile" && !string.IsNullOrEmpty(sourceFile))
@@ -647,11 +651,12 @@ namespace Velnoza.QuickLoop.UI
 
         private void SampleOccurencesMenu_Click(object sender, RoutedEventArgs e)
         {
-            // Takes the text from the first "(" and trims parentheses at both ends, so
-            // "Sample...(Ch1)" gives "Ch1". For this to work, language[600] must not contain "(".
+            // Takes the text after the first "(" and drops the last ")", so "Sample...(Ch1)" gives
+            // "Ch1" and "Sample...(Ch(1))" gives "Ch(1)". For this to work, language[600] must not
+            // contain "(".
             string sourceFileNodeName = (sender as HeaderedItemsControl).Header.ToString();
-            sourceFileNodeName = sourceFileNodeName.Substring(sourceFileNodeName.IndexOf("("));
-            sourceFileNodeName = sourceFileNodeName.Trim(new char[] { '(', ')' });
+            sourceFileNodeName = sourceFileNodeName.Substring(sourceFileNodeName.IndexOf("(") + 1);
+            sourceFileNodeName = sourceFileNodeName.Remove(sourceFileNodeName.Length - 1);
             Branch sourceFileBranch = null; 
             foreach (Branch branch in sourceFileNode.Branches)
             {

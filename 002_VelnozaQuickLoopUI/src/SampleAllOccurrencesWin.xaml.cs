@@ -97,6 +97,12 @@ namespace Velnoza.QuickLoop.UI
 		//ok button click
 		private void buttonOk_Click(object sender, RoutedEventArgs e)
         {
+            // A search still runs while its progress bar is shown; OK and Return wait for it.
+            if (progressBar != null && stackPanel.Children.Contains(progressBar))
+            {
+                return;
+            }
+
             // SendOccurenceTag reads the selected project's Tag, so a project must be chosen
             // before the search starts.
             if (projComBox.SelectedItem == null)

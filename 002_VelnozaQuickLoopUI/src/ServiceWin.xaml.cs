@@ -52,6 +52,7 @@ namespace Velnoza.QuickLoop.UI
 			serviceListUpdateTimer.Tick += new EventHandler(ServiceListUpdateTimer_Tick);
             serviceListUpdateTimer.Interval = new TimeSpan(0, 0, 1);
             serviceListUpdateTimer.Start();
+            Closed += (sender, e) => serviceListUpdateTimer.Stop();
         }
 
 		private void ServiceListUpdateTimer_Tick(object sender, EventArgs e)
@@ -100,6 +101,7 @@ namespace Velnoza.QuickLoop.UI
 		/// Uses the combo box project when the combo box has focus, and otherwise the selected
 		/// service in the list. Example: "Engine$Meters" gives "Meters", and a name without '$' is
 		/// kept whole. If the list has no selection, a message is shown and null is returned.
+		/// Run and Stop take no focus, so the combo box keeps it when they are clicked.
 		/// </summary>
 		private string GetSelectedProjectInstanceName()
 		{

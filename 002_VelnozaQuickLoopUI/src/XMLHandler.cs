@@ -199,12 +199,12 @@ namespace Velnoza.QuickLoop.UI {
             }
             XDocument doc = new XDocument();
             doc.Add(projectsXml);
-            // A failed save is reported, not thrown, so callers cannot tell whether the file was
-            // written.
+            // A failed save is thrown, so the caller reports it and does not mark the solution
+            // saved.
             try {
                 doc.Save(path);
             }catch(Exception ex) {
-                MainWindow.ReportCrash(ex, "Unable to save solution", path);
+                throw new IOException("Unable to save solution " + path, ex);
             }
         }
 

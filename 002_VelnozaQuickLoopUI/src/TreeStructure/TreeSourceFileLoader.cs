@@ -74,10 +74,11 @@ namespace Velnoza.QuickLoop.UI.TreeStructure
                 string component = this.ExtractComponent(remainingPart);
                 fields.Add(component.Trim('[', ']', '\"'));
                 // The extra character removed is the comma after the field. When the field is the
-                // whole remaining text, there is nothing left to skip.
-                remainingPart = remainingPart.Equals(component) ? string.Empty : remainingPart.Remove(0, component.Length + 1);
+                // whole remaining text, there is nothing left to skip. Text that ends in a comma
+                // leaves an empty last field.
+                remainingPart = remainingPart.Equals(component) ? null : remainingPart.Remove(0, component.Length + 1);
             }
-            while (!string.IsNullOrEmpty(remainingPart) && count - fields.Count > 0);
+            while (remainingPart != null && count - fields.Count > 0);
 
             return fields.ToArray();
         }
@@ -88,8 +89,8 @@ namespace Velnoza.QuickLoop.UI.TreeStructure
         /// </summary>
         private string ExtractComponent(string line)
         {
-            // A comma must follow the field, otherwise IndexOf gives -1 and Substring throws.
-            string component = line.Substring(0, line.IndexOf(','));
+            // Without a following comma the field is the rest of the line.
+            string component = line.IndexOf(',') < 0 ? line : line.Substring(0, line.IndexOf(','));
             if (component.Contains('\"'))
             {
                 int index = line.IndexOf('\"');
